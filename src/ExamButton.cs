@@ -1,0 +1,18 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+
+public class ExamButton : MonoBehaviour
+{
+    public ExamData data;
+    public TMP_Text nameText;
+    public TMP_Text Count_text;
+
+    // Start is called once before the first execution of Update after the MonoBehaviour is created
+    void Start()
+    {
+        nameText.SetText(data.examName);
+        // Shows a one-based position: lastIndex 4 with 20 answers displays "5/20".
+        Count_text.SetText(data.lastIndex + 1 + "/" + data.answers.Length);
+    }
+}
