@@ -6,7 +6,6 @@ using System.Text; // 引入 StringBuilder 等文字處理類別
 using System.Threading; // 引入多執行緒控制
 using TMPro; // 引入 TextMeshPro (Unity 文字介面元件)
 using UnityEngine; // 引入 Unity 核心功能
-using UnityEngine.Networking; // 引入網路功能
 using UnityEngine.UI; // 引入 Unity UI 系統 (Button, Toggle, Image 等)
 
 // 1. 專門用來存檔的格式

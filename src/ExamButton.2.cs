@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ExamButton : MonoBehaviour
+public partial class ExamButton : MonoBehaviour
 {
     [Header("UI 參照")]
     public Text titleText;

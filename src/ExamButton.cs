@@ -2,7 +2,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 
-public class ExamButton : MonoBehaviour
+public partial class ExamButton : MonoBehaviour
 {
     public ExamData data;
     public TMP_Text nameText;
@@ -11,8 +11,8 @@ public class ExamButton : MonoBehaviour
     // Start is called once before the first execution of Update after the MonoBehaviour is created
     void Start()
     {
-        nameText.SetText(data.examName);
-        // Shows a one-based position: lastIndex 4 with 20 answers displays "5/20".
-        Count_text.SetText(data.lastIndex + 1 + "/" + data.answers.Length);
+        nameText.SetText(myData.examName);
+        // Shows a one-based position: lastQuestionIndex 4 with 20 answers displays "5/20".
+        Count_text.SetText(myData.lastQuestionIndex + 1 + "/" + myData.answerKey.Length);
     }
 }
