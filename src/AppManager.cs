@@ -1050,6 +1050,8 @@ public class AppManager : MonoBehaviour
         // The list holds the same ExamData objects the buttons were bound to, so only the order
         // changes. Nothing is copied.
         allExams = newOrderList;
+        // 物件池也跟著 UI 順序排，LoadData 才會讓 cachedButtons[i] 對上 allExams[i]
+        cachedButtons.Sort((a, b) => a.transform.GetSiblingIndex().CompareTo(b.transform.GetSiblingIndex()));
 
         SaveData(); // 呼叫新的獨立存檔函式
     }
@@ -1508,7 +1510,8 @@ public void OnClick_ToggleTimer()
         answerInput.text = answerInput.text.Insert(currentCaretPos, charToAdd);
         
         // 提示：因為我們操作了 InputField.text，它會觸發 OnAnswerValueChanged，
-        // 接下來的格式整理會處理掉所有多餘的空格，並將這個 'E' 放置到最適當的新位置。
+        // 接下來的格式整理會處理掉所有多餘的空格，並把游標移過格式差異；這裡再移過插入的字母。
+        answerInput.caretPosition += 1;
     }
 
     // 執行退格鍵刪除功能

@@ -35,11 +35,10 @@ public class CreationTests : SceneTest
     [Fact]
     public void KeyboardInsertsAtTheCaretDropsTheLastAndClears()
     {
-        Do("click Add", "type Answers abcdef");
-        Assert.Contains("Answers: input \"ABCDE FA\"", Do("click A"));
+        Assert.Contains("Answers: input \"ABCDE F\"", Do("click Add", "click A", "click B", "click C", "click D", "click E", "click F"));
         Find("Answers").GetComponent<InputField>().caretPosition = 1;
-        Assert.Contains("Answers: input \"AFBCD EFA\"", Do("click F"));
-        Assert.Contains("Answers: input \"AFBCD EF\"", Do("click Backspace"));
+        Assert.Contains("Answers: input \"AFEBC DEF\"", Do("click F", "click E"));
+        Assert.Contains("Answers: input \"AFEBC DE\"", Do("click Backspace"));
         Assert.Contains("Answers: input \"\"", Do("click Clear"));
     }
 

@@ -66,6 +66,9 @@ public class HomeTests : SceneTest
 
         Do("wait 0.5");
         Assert.True(Saved.IndexOf("數學") < Saved.IndexOf("英文"));
+        Do("click Manage", "click List/0/Main", "click Back");
+        Assert.Contains("List/0/Title: \"數學\"", screen);
+        Assert.Contains("List/1/Title: \"英文\"", screen);
         Restart();
         Assert.Contains("List/0/Title: \"數學\"", screen);
         Assert.Contains("List/1/Title: \"英文\"", screen);
