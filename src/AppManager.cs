@@ -392,9 +392,9 @@ public class AppManager : MonoBehaviour
     {
         if (nameInput == null) return;
 
-        // GetComponentInParent checks the input's own GameObject first, so this resolves to the
-        // input field's own RectTransform.
-        RectTransform panelRect = nameInput.GetComponentInParent<RectTransform>();
+        // The search starts at the input's parent, since GetComponentInParent checks its own
+        // GameObject first and would resolve to the input field's own RectTransform.
+        RectTransform panelRect = nameInput.transform.parent.GetComponentInParent<RectTransform>();
         if (panelRect != null)
         {
             // 先把動態的 Content 重建，這個動作不會變更子按鍵的自訂 anchoredPosition
@@ -632,6 +632,8 @@ public class AppManager : MonoBehaviour
             // 編輯模式：直接修改物件的內容，同樣使用「乾淨的答案」
             currentEditingExam.examName = rawName;
             currentEditingExam.answerKey = cleanAnswerKey;
+            // 答案變短時，把上次的題號收回到最後一題
+            currentEditingExam.lastQuestionIndex = Mathf.Min(currentEditingExam.lastQuestionIndex, cleanAnswerKey.Length - 1);
             currentEditingExam = null;
         }
 

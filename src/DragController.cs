@@ -241,7 +241,8 @@ public class DragController : MonoBehaviour, IPointerDownHandler, IDragHandler, 
 
     public async void OnPointerUp(PointerEventData eventData)
     {
-        if (!isDragEnabled) return;
+        // Keyed to the press's placeholder, not the mode, which may have changed while held.
+        if (placeholder == null) return;
 
         // 復原狀態
         targetScale = originalScale;

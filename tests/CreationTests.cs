@@ -69,6 +69,10 @@ public class CreationTests : SceneTest
         Assert.Equal(savePosition.y, save.anchoredPosition.y);
         Assert.Equal(1600, background.sizeDelta.y);
         Assert.Equal(top, background.localPosition.y + background.rect.yMax);
+
+        // A key cut below the saved question keeps the progress on its last question.
+        Assert.Contains("List/0/Progress: \"(1/1)\"", Do("click List/0/Edit", "type Answers a", "click Save"));
+        Assert.Contains("Checking/Index: \"第 1 / 1 題\"", Do("click List/0/Main"));
     }
 
     [Fact]
