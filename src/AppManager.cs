@@ -33,7 +33,7 @@ public class AppManager : MonoBehaviour
     private List<ExamData> allExams = new List<ExamData>(); // 所有試卷的總資料池
     private List<ExamButton> cachedButtons = new List<ExamButton>(); // 按鈕物件池
 
-    // [ADD] 編輯模式：拖入你希望調整的物件並在 Inspector 填編輯頁面座標（不再需使用元件）
+    // 編輯模式：拖入你希望調整的物件並在 Inspector 填編輯頁面座標（不再需使用元件）
     [Header("編輯模式座標參照 (拖入要直接設定座標的物件)")]
     public List<RectTransform> coordinateTargets = new List<RectTransform>();
     public List<Vector2> coordinateTargetsEditPos = new List<Vector2>();
@@ -60,7 +60,7 @@ public class AppManager : MonoBehaviour
     [Header("跳轉題目設定")]
     public GameObject jumpPopup;    // 跳轉視窗整體
     public InputField jumpInput;    // 輸入題號的欄位
-    public Text textoutput;      // [新增] 拖入你的 Text (Legacy) 用來顯示錯誤 
+    public Text textoutput;      // 拖入你的 Text (Legacy) 用來顯示錯誤 
 
     [Header("刪除確認視窗")]
     public GameObject deletePopup;       // 視窗整體物件
@@ -101,7 +101,7 @@ public class AppManager : MonoBehaviour
     /// </summary>
     private int lastTimerSeconds = -1;
 
-    // [新增] 這個鎖可以防止在 OnValueChanged 觸發時遞迴呼叫，導致無限迴圈甚至當機
+    // 這個鎖可以防止在 OnValueChanged 觸發時遞迴呼叫，導致無限迴圈甚至當機
     private bool isUpdating = false;
 
     // --- 批次匯出變數 ---
@@ -127,7 +127,7 @@ public class AppManager : MonoBehaviour
     [Header("動態按鈕切換")]
     public GameObject addButton;       // 上面的「+ 新增」按鈕
     public GameObject exportButtonGroup; // 下面裝「編輯」與「批次選取」的容器
-    private Vector2 creationPanelOriginalAnchoredPos = Vector2.zero; // [ADD]
+    private Vector2 creationPanelOriginalAnchoredPos = Vector2.zero;
 
     // --- 新增提示視窗的變數 ---
     [Header("提示視窗設定")]
@@ -143,11 +143,11 @@ public class AppManager : MonoBehaviour
     private StringBuilder answerBuilder = new StringBuilder(200);
 
     [Header("自動跳轉設定 (自訂按鈕版)")]
-    public GameObject completeConfirmPopup; // [新增] 拖入你剛剛做好的視窗
+    public GameObject completeConfirmPopup; // 拖入你剛剛做好的視窗
     [Header("優化組件")]
     public AutoDisableScroll scrollOptimizer;
     
-    // [ADD] 編輯模式下要縮小的物件及其原始尺寸備份（頂端位置保持）
+    // 編輯模式下要縮小的物件及其原始尺寸備份（頂端位置保持）
     [Header("頂端保持並縮減高度 (拖入要在編輯時縮高的 Image/Rect)")]
     public List<RectTransform> topShrinkTargets = new List<RectTransform>();
     public List<float> topShrinkAmounts = new List<float>();
@@ -277,7 +277,7 @@ public class AppManager : MonoBehaviour
                 }
             }
 
-        // 2. [新功能] 監聽電腦鍵盤與手把 Enter 鍵
+        // 2. 監聽電腦鍵盤與手把 Enter 鍵
         if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
         {
             // 狀況 A: 如果「續看視窗」現在是開著的 -> 代表要按「繼續」
@@ -783,7 +783,7 @@ public class AppManager : MonoBehaviour
     }
     
     /// <summary>
-/// [修改] 離開核對模式按鈕
+/// 離開核對模式按鈕
 /// 1. 儲存當前進度
 /// 2. 強制刷新資料 (為了抓到 lastQuestionIndex)
 /// 3. 返回首頁
@@ -845,7 +845,7 @@ public class AppManager : MonoBehaviour
         script.SetTitle(displayText);
         script.myData = data;
         
-        // [新增] 更新 1/30 格式的進度文字
+        // 更新 1/30 格式的進度文字
         if (script.progressText != null)
         {
             // 將 0-based 的索引 +1 轉換為使用者看得懂的 1-based 題號
@@ -955,7 +955,7 @@ public class AppManager : MonoBehaviour
     /// </summary>
     void StartChecking(ExamData data)
     {
-        // [新增] 如果正在拖曳項目或在編輯模式中，禁止進入考場
+        // 如果正在拖曳項目或在編輯模式中，禁止進入考場
         if (DragController.isDraggingItem || DragController.isDragEnabled) return;
         
         currentExam = data;
@@ -1019,7 +1019,7 @@ public class AppManager : MonoBehaviour
     
     
 
-    // [新增] 立即存檔函式
+    // 立即存檔函式
     public void SaveData()
     {
         // The SaveWrapper object exists because JsonUtility serializes only objects, not a List at
@@ -1271,10 +1271,10 @@ public class AppManager : MonoBehaviour
             return;
         }
         
-        // [新增] 準備塞入 JSON 檔案的對照表容器
+        // 準備塞入 JSON 檔案的對照表容器
         List<ExternalExamFormat> exportList = new List<ExternalExamFormat>();
 
-        // [新增] 走訪所有被勾選的試卷 (selectedExamsForExport)
+        // 走訪所有被勾選的試卷 (selectedExamsForExport)
         // 在對照表上，我們最好只放最單純的「資料」就好：(試卷名稱, 答案)
         foreach (var exam in selectedExamsForExport)
         {
@@ -1387,7 +1387,7 @@ public class AppManager : MonoBehaviour
     // --- 功能 A：詢問是否續看 (跳窗) ---
     void AskToResume()
     {
-        // [新增] 在編輯模式下不允許續考
+        // 在編輯模式下不允許續考
         if (DragController.isDragEnabled) return;
             
         resumePopup.SetActive(true);
@@ -1592,7 +1592,7 @@ public void OnClick_ToggleTimer()
     
     public void ImportDataFromJson(string jsonString)
     {
-        // [新增] 如果傳入的是空字串，就不要浪費效能去解析了
+        // 如果傳入的是空字串，就不要浪費效能去解析了
         if (string.IsNullOrEmpty(jsonString)) return; 
 
         try
@@ -1614,7 +1614,7 @@ public void OnClick_ToggleTimer()
                     // entries.
                     ExamData newExam = new ExamData(importedExam.name, importedExam.answers);
                     
-                    // [新增] 匯入的資料將題號歸零
+                    // 匯入的資料將題號歸零
                     newExam.lastQuestionIndex = 0; 
 
                     allExams.Add(newExam);
